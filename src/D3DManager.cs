@@ -26,7 +26,7 @@ namespace D3DWrapper
         static readonly D3DManager instance = new D3DManager();
 		private D3DManager(){}
 		
-		internal static D3DManager Instance
+		public static D3DManager Instance
 		{
 			get
 			{
