@@ -133,6 +133,7 @@ namespace D3DWrapper.Tests
             Assert.Equal(-1, textures.GetTextureWidth(id));
             Assert.Equal(-1, textures.GetTextureHeight(id));
             Assert.Equal(id, textures.LoadTexture(SavePicture("third.png", 2, 2), Color.Magenta.ToArgb()));
+            Assert.Equal(2, textures.GetTextureWidth(id));
 
             textures.ShutDown();
             Assert.Equal(0, textures.LoadTexture(second, Color.Magenta.ToArgb()));
