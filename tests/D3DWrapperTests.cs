@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Windows.Forms;
-using D3DWrapper;
 using Xunit;
 
 // Both managers are process-wide singletons.
