@@ -1,5 +1,5 @@
-// Stand-in for Managed DirectX 9 (namespace Microsoft.DirectX), which exists only for Windows:
-// just the members that D3DWrapper calls.
+// Stand-in for Managed DirectX 9 (namespace Microsoft.DirectX), which exists only for Windows, in
+// the stand-in that draws with System.Drawing: just the members that D3DWrapper calls.
 using System.Numerics;
 
 namespace Microsoft.DirectX
