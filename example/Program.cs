@@ -17,12 +17,13 @@ namespace D3DWrapper.Example
             Form form = new Form { Text = "D3DWrapper example", ClientSize = new Size(640, 360) };
             Panel panel = new Panel { Dock = DockStyle.Fill };
             form.Controls.Add(panel);
-            if (!D3DManager.Instance.Init(panel))
+            D3DManager manager = D3DManager.Instance;
+            if (!manager.Init(panel))
             {
                 return;
             }
             D3DTextureManager textures = D3DTextureManager.Instance;
-            textures.Init(D3DManager.Instance.Device, D3DManager.Instance.Sprite);
+            textures.Init(manager.Device, manager.Sprite);
             List<int> ids = new List<int>();
             List<Rectangle> places = new List<Rectangle>();
             int x = 20;
@@ -35,7 +36,6 @@ namespace D3DWrapper.Example
             }
             panel.Paint += delegate
             {
-                D3DManager manager = D3DManager.Instance;
                 manager.Clear(panel, 40, 60, 90);
                 manager.DeviceBegin();
                 manager.SpriteBegin();
@@ -55,7 +55,7 @@ namespace D3DWrapper.Example
             };
             panel.Resize += delegate
             {
-                D3DManager.Instance.Resize(panel);
+                manager.Resize(panel);
                 panel.Invalidate();
             };
             form.FormClosed += delegate { textures.ShutDown(); };
