@@ -56,8 +56,8 @@ namespace D3DWrapper
 
 
         /// <summary>
-        /// A second call keeps the existing device and only builds new parameters, sprite and line;
-        /// any failure shows a message box and returns false.
+        /// A second call keeps the existing device and only builds new parameters, sprite and line,
+        /// disposing the old sprite and line; any failure shows a message box and returns false.
         /// </summary>
         public bool Init(Control renderWindow)
         {
@@ -98,6 +98,10 @@ namespace D3DWrapper
             try
             {
                 // creat the sprite
+                if (this.m_Sprite != null)
+                {
+                    this.m_Sprite.Dispose();
+                }
                 this.m_Sprite = new Sprite(this.m_Device);
             }
             catch
@@ -109,6 +113,10 @@ namespace D3DWrapper
             try
             {
                 // creat the lines
+                if (this.m_Line != null)
+                {
+                    this.m_Line.Dispose();
+                }
                 this.m_Line = new Microsoft.DirectX.Direct3D.Line(this.m_Device);
                 // The line width is in pixels, so a rectangle outline is three pixels thick.
                 this.m_Line.Antialias = true;

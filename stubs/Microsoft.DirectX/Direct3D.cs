@@ -108,11 +108,6 @@ namespace Microsoft.DirectX.Direct3D
         public int Height;
     }
 
-    public class Surface
-    {
-        public SurfaceDescription Description;
-    }
-
     public class Texture
     {
         internal Bitmap m_Bitmap;
@@ -122,12 +117,12 @@ namespace Microsoft.DirectX.Direct3D
             this.m_Bitmap = bitmap;
         }
 
-        public Surface GetSurfaceLevel(int level)
+        public SurfaceDescription GetLevelDescription(int level)
         {
-            Surface surface = new Surface();
-            surface.Description.Width = this.m_Bitmap.Width;
-            surface.Description.Height = this.m_Bitmap.Height;
-            return surface;
+            SurfaceDescription description = new SurfaceDescription();
+            description.Width = this.m_Bitmap.Width;
+            description.Height = this.m_Bitmap.Height;
+            return description;
         }
 
         public void Dispose()
@@ -209,6 +204,13 @@ namespace Microsoft.DirectX.Direct3D
         public void OnResetDevice()
         {
         }
+
+        /// <summary>
+        /// Holds nothing of its own to release.
+        /// </summary>
+        public void Dispose()
+        {
+        }
     }
 
     public class Line
@@ -254,6 +256,13 @@ namespace Microsoft.DirectX.Direct3D
         }
 
         public void OnResetDevice()
+        {
+        }
+
+        /// <summary>
+        /// Holds nothing of its own to release.
+        /// </summary>
+        public void Dispose()
         {
         }
     }
