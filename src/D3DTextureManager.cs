@@ -108,10 +108,8 @@ namespace D3DWrapper
                 // Size 0,0 takes the file's own dimensions, one mip level, managed pool so the
                 // texture survives a device reset; pixels matching transColor become transparent.
                 t3.m_Texture = TextureLoader.FromFile(m_Device, fileName, 0, 0, 1, Usage.None, Format.Unknown, Pool.Managed, Filter.None, Filter.None, transColor);
-                SurfaceDescription sd = t3.m_Texture.GetLevelDescription(0);
-                t3.m_Width = sd.Width;
-                SurfaceDescription sd2 = t3.m_Texture.GetLevelDescription(0);
-                t3.m_Height = sd2.Height;
+                t3.m_Width = t3.m_Texture.GetLevelDescription(0).Width;
+                t3.m_Height = t3.m_Texture.GetLevelDescription(0).Height;
                 m_Textures.Add(t3);
                 return m_Textures.Count - 1;
             }
@@ -125,8 +123,7 @@ namespace D3DWrapper
             }
             t2.m_FileName = fileName;
             t2.m_Texture = TextureLoader.FromFile(m_Device, fileName, 0, 0, 1, Usage.None, Format.Unknown, Pool.Managed, Filter.None, Filter.None, transColor);
-            SurfaceDescription sd3 = t2.m_Texture.GetLevelDescription(0);
-            t2.m_Width = sd3.Width;
+            t2.m_Width = t2.m_Texture.GetLevelDescription(0).Width;
             t2.m_Height = t2.m_Texture.GetLevelDescription(0).Height;
             // Write the filled copy back into its slot.
             m_Textures[index] = t2;
