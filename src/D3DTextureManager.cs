@@ -171,8 +171,7 @@ namespace D3DWrapper
             }
             Matrix mat = Matrix.Identity;
             // For x = 10, y = 20 the sprite is moved 10 right and 20 down.
-            Matrix mat2 = Matrix.Translation(x, y, 0.0f);
-            mat *= mat2;
+            mat *= Matrix.Translation(x, y, 0.0f);
             m_Sprite.Transform = mat;
             TEXTURE t = (TEXTURE)m_Textures[id];
             m_Sprite.Draw(t.m_Texture, srcRect, Vector3.Empty, Vector3.Empty, Color.White);
