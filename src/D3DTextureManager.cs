@@ -55,21 +55,21 @@ namespace D3DWrapper
 
 
         /// <summary>
-        /// Changes to t2 below touch only a copy; the Clear afterwards is what empties the list,
+        /// Changes to t below touch only a copy; the Clear afterwards is what empties the list,
         /// and all ids handed out become invalid.
         /// </summary>
         public void ShutDown()
         {
             for (int i = 0; i < m_Textures.Count; ++i )
             {
-                TEXTURE t2 = (TEXTURE)m_Textures[i];
-                if (t2.m_Texture != null)
+                TEXTURE t = (TEXTURE)m_Textures[i];
+                if (t.m_Texture != null)
                 {
-                    t2.m_Texture.Dispose();
+                    t.m_Texture.Dispose();
                 }
-                t2.m_FileName = String.Empty;
-                t2.m_Width = -1;
-                t2.m_Height = -1;
+                t.m_FileName = String.Empty;
+                t.m_Width = -1;
+                t.m_Height = -1;
             }
             m_Textures.Clear();
         }
@@ -103,30 +103,30 @@ namespace D3DWrapper
             }
             if (index == -1)
             {
-                TEXTURE t3 = new TEXTURE();
-                t3.m_FileName = fileName;
+                TEXTURE newEntry = new TEXTURE();
+                newEntry.m_FileName = fileName;
                 // Size 0,0 takes the file's own dimensions, one mip level, managed pool so the
                 // texture survives a device reset; pixels matching transColor become transparent.
-                t3.m_Texture = TextureLoader.FromFile(m_Device, fileName, 0, 0, 1, Usage.None, Format.Unknown, Pool.Managed, Filter.None, Filter.None, transColor);
-                t3.m_Width = t3.m_Texture.GetLevelDescription(0).Width;
-                t3.m_Height = t3.m_Texture.GetLevelDescription(0).Height;
-                m_Textures.Add(t3);
+                newEntry.m_Texture = TextureLoader.FromFile(m_Device, fileName, 0, 0, 1, Usage.None, Format.Unknown, Pool.Managed, Filter.None, Filter.None, transColor);
+                newEntry.m_Width = newEntry.m_Texture.GetLevelDescription(0).Width;
+                newEntry.m_Height = newEntry.m_Texture.GetLevelDescription(0).Height;
+                m_Textures.Add(newEntry);
                 return m_Textures.Count - 1;
             }
             // Only freed slots reach here, so the texture is null and the dispose block does not
             // run.
-            TEXTURE t2 = (TEXTURE)m_Textures[index];
-            if (t2.m_Texture != null)
+            TEXTURE freeEntry = (TEXTURE)m_Textures[index];
+            if (freeEntry.m_Texture != null)
             {
-                t2.m_Texture.Dispose();
-                t2.m_Texture = null;
+                freeEntry.m_Texture.Dispose();
+                freeEntry.m_Texture = null;
             }
-            t2.m_FileName = fileName;
-            t2.m_Texture = TextureLoader.FromFile(m_Device, fileName, 0, 0, 1, Usage.None, Format.Unknown, Pool.Managed, Filter.None, Filter.None, transColor);
-            t2.m_Width = t2.m_Texture.GetLevelDescription(0).Width;
-            t2.m_Height = t2.m_Texture.GetLevelDescription(0).Height;
+            freeEntry.m_FileName = fileName;
+            freeEntry.m_Texture = TextureLoader.FromFile(m_Device, fileName, 0, 0, 1, Usage.None, Format.Unknown, Pool.Managed, Filter.None, Filter.None, transColor);
+            freeEntry.m_Width = freeEntry.m_Texture.GetLevelDescription(0).Width;
+            freeEntry.m_Height = freeEntry.m_Texture.GetLevelDescription(0).Height;
             // Write the filled copy back into its slot.
-            m_Textures[index] = t2;
+            m_Textures[index] = freeEntry;
             return index;
         }
 
